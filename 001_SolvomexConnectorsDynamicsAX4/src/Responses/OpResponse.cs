@@ -7,8 +7,6 @@ namespace Solvomex.Connectors.Dynamics.AX4.Responses
     using System.Runtime.Serialization;
     using System.ServiceModel;
 
-    using Operation;
-
     #endregion
 
     /// <summary>

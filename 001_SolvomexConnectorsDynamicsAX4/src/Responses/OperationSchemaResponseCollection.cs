@@ -8,8 +8,6 @@ namespace Solvomex.Connectors.Dynamics.AX4.Responses
     using System.Runtime.Serialization;
     using System.ServiceModel;
 
-    using Solvomex.Connectors.Dynamics.AX4.Operation;
-
     #endregion
 
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Net;
-using Solvomex.Connectors.Dynamics.AX4.Faults;
 using Solvomex.Connectors.Dynamics.AX4.Requests;
 using Solvomex.Connectors.Dynamics.AX4.Responses;
 
