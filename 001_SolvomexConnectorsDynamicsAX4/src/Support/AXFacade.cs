@@ -133,7 +133,9 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
         private void DownloadMetadata(string wsdlEndpoint)
         {
             // Size and reference limits are raised to their maximum so large WSDLs with many
-            // imports are not cut off. The operation timeout is unlimited.
+            // imports are not cut off. The operation timeout is unlimited in practice:
+            // TimeSpan.MaxValue would be, but Mono's HTTP channel takes the timeout as int
+            // milliseconds and throws ArgumentOutOfRangeException for it.
             var httpBinding = new WSHttpBinding(SecurityMode.None)
             {
                 MaxReceivedMessageSize = int.MaxValue,
@@ -144,7 +146,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
                                                 {
                                                     ResolveMetadataReferences = true,
                                                     MaximumResolvedReferences = int.MaxValue,
-                                                    OperationTimeout=TimeSpan.MaxValue,
+                                                    OperationTimeout=TimeSpan.FromMilliseconds(int.MaxValue),
                                                     HttpCredentials = new NetworkCredential(AuthInfo.Username, AuthInfo.Password, AuthInfo.Domain)
                                                 };
             // The result is not used. The call only proves that the metadata can be fetched with
