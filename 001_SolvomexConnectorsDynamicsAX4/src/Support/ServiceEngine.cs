@@ -82,7 +82,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
                     {
                         if (!this.Proxies.ContainsKey(hash))
                         {
-                            this.Proxies[hash] = WSDLParser.Instance.GenerateProxy(endpoint, hash, authInfo);
+                            this.Proxies[hash] = WSDLParser.Instance.GenerateProxy(name, hash, authInfo);
                             this.Proxies[hash].WSDLkey = hash;
                             this.Proxies[hash].WSDLChanged = true;
                         }
