@@ -14,11 +14,16 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
         /// </summary>
         public static string SafeValue(this XElement root, string elementName)
         {
+            return SafeElement(root, elementName).Value;
+        }
+
+        public static XElement SafeElement(this XElement root, string elementName)
+        {
             XElement child = root.Element(elementName);
             if (child == null)
                 throw new Exception(String.Format("Required '{0}' element is missing. ", elementName));
             else
-                return child.Value;
+                return child;
         }
 
         public static string SafeValueLowerInvariant(this XElement root, string elementName)
