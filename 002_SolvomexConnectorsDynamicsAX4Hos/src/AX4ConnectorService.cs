@@ -118,7 +118,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Host
         private void InitializeComponent()
         {
             components = new System.ComponentModel.Container();
-            ServiceName = "Service1";
+            ServiceName = "Solvomex Dynamics AX 4 REST Connector Service";
         }
         private System.ComponentModel.IContainer components = null;
     }

@@ -1,5 +1,8 @@
 using System.ServiceProcess;
 
+// log4net reads its configuration from the exe's .config file.
+[assembly: log4net.Config.XmlConfigurator]
+
 namespace Solvomex.Connectors.Dynamics.AX4.Host
 {
     static class Program
