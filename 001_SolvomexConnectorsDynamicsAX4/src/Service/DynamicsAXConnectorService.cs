@@ -144,7 +144,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Service
                     }
                     catch (Exception exception)
                     {
-                        Log.Error(Messages.Instance.ErrorOccurred + exception.Message);
+                        Log.Error(Messages.Instance.ErrorOccurred + exception.Message, exception);
                         return fail(exception);
                     }
                 }).ToArray();
