@@ -12,11 +12,11 @@ namespace Solvomex.Connectors.Dynamics.AX4.Tests
     public sealed class HostAndAXServer : IDisposable
     {
         private readonly Started _axServer = Started.AXServer();
-        private readonly Started _host = Started.Host();
+        internal readonly Started Host = Started.Host();
 
         public void Dispose()
         {
-            _host.Dispose();
+            Host.Dispose();
             _axServer.Dispose();
         }
     }
@@ -26,6 +26,13 @@ namespace Solvomex.Connectors.Dynamics.AX4.Tests
         private const string Wsdl = "http://localhost:" + Started.AXServerPort + "/CustomerService.asmx";
         private const string Document = "http://schemas.contoso.com/ax/2006/02/documents/Customer";
         private const string Alice = "<authInfo><domain>CONTOSO</domain><password>secret</password><username>alice</username></authInfo>";
+
+        private readonly HostAndAXServer _started;
+
+        public RouteTests(HostAndAXServer started)
+        {
+            _started = started;
+        }
 
         private static XElement Call(string route, string body, string rest = Alice)
         {
@@ -186,6 +193,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Tests
             var error = Assert.Throws<WebException>(() => Started.Post("Operations", "<Request>" + Alice + "</Request>"));
 
             Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse) error.Response).StatusCode);
+            _started.Host.WaitUntil(() => _started.Host.Output.Contains("Error occurred during processing: "));
         }
     }
 }
