@@ -1,6 +1,7 @@
 namespace Solvomex.Connectors.Dynamics.AX4.Support
 {
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Configuration;
     using System.IO;
@@ -34,7 +35,9 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
 
         #region Properties
 
-        private readonly IDictionary<string, ServiceContainer> Proxies = new Dictionary<string, ServiceContainer>();
+        // Lookups run outside the lock while other threads add proxies, so the dictionary must be
+        // safe for concurrent reads and writes.
+        private readonly IDictionary<string, ServiceContainer> Proxies = new ConcurrentDictionary<string, ServiceContainer>();
 
         #region Indexer
 
@@ -118,18 +121,24 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
 
             var hash = this.CreateMD5Hash(delimitedHash);
 
-            this.Proxies[hash] = WSDLParser.Instance.GenerateProxy(endpoint, hash, authInfo);
-            this.Proxies[hash].WSDLkey = hash;
-            return this.Proxies[hash];
+            lock (syncRoot)
+            {
+                this.Proxies[hash] = WSDLParser.Instance.GenerateProxy(endpoint, hash, authInfo);
+                this.Proxies[hash].WSDLkey = hash;
+                return this.Proxies[hash];
+            }
         }
         
         private string CreateMD5Hash(string stringToEncrypt)
         {
             stringToEncrypt += SALT;
             var sb = new StringBuilder();
-            var md5 = System.Security.Cryptography.MD5.Create();
             var inputBytes = System.Text.Encoding.UTF8.GetBytes(stringToEncrypt);
-            var hash = md5.ComputeHash(inputBytes);
+            byte[] hash;
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+            {
+                hash = md5.ComputeHash(inputBytes);
+            }
             for (int i = 0; i < hash.Length; i++)
             {
                 sb.Append(hash[i].ToString("X2"));
