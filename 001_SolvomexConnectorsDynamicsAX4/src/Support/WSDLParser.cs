@@ -55,12 +55,16 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
             // The WSDL is fetched with the same username, password and domain later handed to the
             // container, so a protected endpoint is read under the user's account.
             request.Credentials = new NetworkCredential(authInfo.Username, authInfo.Password, authInfo.Domain);
-            var response = request.GetResponse();
-            var responseStream = response.GetResponseStream();
-
-            // Only this one document is read; imported schemas or WSDL files it references are not
-            // fetched here.
-            var serviceDescriptions = ServiceDescription.Read(responseStream);
+            ServiceDescription serviceDescriptions;
+            // The response is closed once read, even when it is no WSDL, so its connection is
+            // freed for later calls to the host.
+            using (var response = request.GetResponse())
+            using (var responseStream = response.GetResponseStream())
+            {
+                // Only this one document is read; imported schemas or WSDL files it references are
+                // not fetched here.
+                serviceDescriptions = ServiceDescription.Read(responseStream);
+            }
             var serviceDescriptionImporter = new ServiceDescriptionImporter();
             serviceDescriptionImporter.AddServiceDescription(serviceDescriptions, String.Empty, String.Empty);
 
