@@ -33,7 +33,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Responses
         /// </summary>
         public OperationsResponse(IEnumerable<KeyValuePair<Type, ServiceDetails>> result)
         {
-            var services = result.ToList()
+            var services = (result ?? Enumerable.Empty<KeyValuePair<Type, ServiceDetails>>()).ToList()
                       .ConvertAll(r => new ServiceInfo(r));
 
             Success = result != null;

@@ -43,9 +43,9 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
                 serializer.Serialize(writer, instance);
             }
 
-            // StringWriter makes the declaration say utf-16, so the text is relabelled utf-8. A
-            // null instance gives an empty string.
-            return content.ToString().Replace("utf-16", "utf-8");
+            // StringWriter makes the declaration say utf-16, so the declaration alone is relabelled
+            // utf-8. A null instance gives an empty string.
+            return content.Replace("utf-16", "utf-8", 0, content.ToString().IndexOf("?>") + 1).ToString();
         }
     }
 }

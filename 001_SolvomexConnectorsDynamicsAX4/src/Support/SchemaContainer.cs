@@ -35,7 +35,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
                         var stringWriter = new StringWriter(sb);
                         this.XmlSchema.Write(stringWriter);
 
-                        this._content = sb.ToString().Contains("utf-16") ? sb.ToString().Replace("utf-16", "utf-8") : sb.ToString();
+                        this._content = sb.Replace("utf-16", "utf-8", 0, sb.ToString().IndexOf("?>") + 1).ToString();
                     }
                 }
                 return _content;
