@@ -156,8 +156,8 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
 
             CompilerParameters cpara = new CompilerParameters(dependentAssemblyLocations, proxyAssemblyLocation);
             CompilerResults compilerResults = codeDomProvider.CompileAssemblyFromDom(cpara, codeCompileUnit);
-            // Any entry fails the build, warnings included, since Errors also lists warnings.
-            if (compilerResults.Errors.Cast<CompilerError>().Any()) throw new Exception("Compilation error while generating assembly for dynamic proxy.");
+            // Only errors fail the build; Errors also lists warnings, which are let through.
+            if (compilerResults.Errors.HasErrors) throw new Exception("Compilation error while generating assembly for dynamic proxy.");
             Assembly = compilerResults.CompiledAssembly;
         }
 

@@ -119,9 +119,9 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
                         continue;
                     XmlSchemaElement element = schemaEnumerator.Current as XmlSchemaElement;
 
-                    // rootElement is overwritten for every schema that has an element, so the
-                    // value from the last such schema is kept.
-                    rootElement = element.Name;
+                    // The first schema that has an element gives rootElement; later ones keep it.
+                    if (rootElement == string.Empty)
+                        rootElement = element.Name;
                     break;
                 }
 
@@ -143,10 +143,14 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
                     if (importsEnumerator.Current is XmlSchemaImport)
                     {
                         XmlSchemaImport import = importsEnumerator.Current as XmlSchemaImport;
+                        // An import without a namespace names the schema keyed by its counter name.
                         // Throws KeyNotFoundException if an imported namespace was not exported in
                         // this same set.
-                        XmlSchema dependentSchema = namespaceDict[import.Namespace];
-                        string[] splitTns = dependentSchema.TargetNamespace.Split('/');
+                        string dependentTns = string.IsNullOrWhiteSpace(import.Namespace)
+                            ? namespaceDict.Keys.First(k => string.IsNullOrWhiteSpace(namespaceDict[k].TargetNamespace))
+                            : import.Namespace;
+                        XmlSchema dependentSchema = namespaceDict[dependentTns];
+                        string[] splitTns = dependentTns.Split('/');
                         string rootName = splitTns[splitTns.Length - 1];
                         import.SchemaLocation = type.Name + "_" + rootName + ".xsd";
                     }
