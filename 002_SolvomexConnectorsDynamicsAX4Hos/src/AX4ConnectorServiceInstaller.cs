@@ -69,10 +69,12 @@ namespace Solvomex.Connectors.Dynamics.AX4.Host
         {
             // The controller looks the service up by name, so this must match the name registered
             // above.
-            var serviceController = new ServiceController(_installer.ServiceName);
-            // Start only asks the service manager to start the service and does not wait for it to
-            // reach the Running state.
-            serviceController.Start();
+            using (var serviceController = new ServiceController(_installer.ServiceName))
+            {
+                // Start only asks the service manager to start the service and does not wait for it
+                // to reach the Running state.
+                serviceController.Start();
+            }
         }
     }
 }
