@@ -168,8 +168,8 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
         {
             WSHttpBinding mexbinding = new WSHttpBinding(SecurityMode.None)
             {
-                MaxReceivedMessageSize = 2147483647,
-                MaxBufferPoolSize = 2147483647
+                MaxReceivedMessageSize = int.MaxValue,
+                MaxBufferPoolSize = int.MaxValue
                 // Maximum Response Code would be left with default as of this writing
             };
 
