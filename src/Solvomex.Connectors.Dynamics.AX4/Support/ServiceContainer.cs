@@ -114,7 +114,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
             return "Config_" + WSDLkey;
         } }
 
-        private string MetadataUrlPropertyName
+        private string MetadataUrlFieldName
         {
             get { return "MetadataUrl"; }
         }
@@ -132,8 +132,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
             {
                 Type configType = Assembly.GetType(ConfigClassName);
                 object instance = Activator.CreateInstance(configType);
-                object static_field = configType.GetField(MetadataUrlPropertyName).GetValue(instance);
-                return static_field as Uri;
+                return configType.GetField(MetadataUrlFieldName).GetValue(instance) as Uri;
             }
         }
         public string WSDLkey { get; set; }
@@ -227,7 +226,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
             foreach (Type type in filteredTypes)
             {
                 object config = Assembly.CreateInstance(ConfigClassName);
-                FieldInfo metadataurl_field = config.GetType().GetField(MetadataUrlPropertyName);
+                FieldInfo metadataurl_field = config.GetType().GetField(MetadataUrlFieldName);
                 string metadataurl = metadataurl_field.GetValue(config).ToString();
                 EndpointAddress endpoint = new EndpointAddress(metadataurl);
                 Services[type] = new ServiceDetails(type, endpoint);
@@ -247,7 +246,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
                 IsClass = true,
                 Attributes = MemberAttributes.Public
             };
-            CodeMemberField bindingField = new CodeMemberField(typeof(Uri), MetadataUrlPropertyName);
+            CodeMemberField bindingField = new CodeMemberField(typeof(Uri), MetadataUrlFieldName);
             bindingField.Attributes = MemberAttributes.Public;
             // Generated code runs new Uri(url) at instantiation, so an invalid URL throws only
             // when the config class is created.

@@ -12,13 +12,12 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
     public class WSDL
     {
         /// <summary>
-        /// The field is named after the definition, but it holds the value exposed as Endpoint; no
-        /// other state is kept.
+        /// The value exposed as Endpoint; no other state is kept.
         /// </summary>
-        private string _wsdl;
+        private string _endpoint;
         /// <summary>
         /// gets and sets the endpoint of the web service.
         /// </summary>
-        public string Endpoint { get { return _wsdl; } set { _wsdl = value; } }
+        public string Endpoint { get { return _endpoint; } set { _endpoint = value; } }
     }
 }
