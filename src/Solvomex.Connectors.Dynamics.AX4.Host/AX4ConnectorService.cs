@@ -23,7 +23,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Host
         /// Static and replaced on every start, so after pause or stop it still points at the closed
         /// host until StartService runs again.
         /// </summary>
-        private static WebServiceHost _axConnectorServicHost;
+        private static WebServiceHost _axConnectorServiceHost;
 
 
         public AX4ConnectorService()
@@ -38,67 +38,67 @@ namespace Solvomex.Connectors.Dynamics.AX4.Host
         {
             // The log reads the endpoint of the host closed on pause; StartService then builds a
             // new host with the same default endpoints.
-            Log.InfoFormat("Host at endpoint: {0} will be opened.", _axConnectorServicHost.Description.Endpoints[0].ListenUri);
+            Log.InfoFormat("Host at endpoint: {0} will be opened.", _axConnectorServiceHost.Description.Endpoints[0].ListenUri);
             StartService();
-            Log.InfoFormat("Host at endpoint: {0} was opened due to service being resumed.", _axConnectorServicHost.Description.Endpoints[0].ListenUri);
+            Log.InfoFormat("Host at endpoint: {0} was opened due to service being resumed.", _axConnectorServiceHost.Description.Endpoints[0].ListenUri);
         }
 
         protected override void OnPause()
         {
-            Log.InfoFormat("Host at endpoint: {0} will be stopped.", _axConnectorServicHost.Description.Endpoints[0].ListenUri);
+            Log.InfoFormat("Host at endpoint: {0} will be stopped.", _axConnectorServiceHost.Description.Endpoints[0].ListenUri);
 
             // A closed WCF host cannot be reopened, which is why OnContinue builds a fresh one
             // instead of calling Open again.
-            _axConnectorServicHost.Close();
+            _axConnectorServiceHost.Close();
 
-            Log.InfoFormat("Host at endpoint: {0} was closed due to service being paused.", _axConnectorServicHost.Description.Endpoints[0].ListenUri);
+            Log.InfoFormat("Host at endpoint: {0} was closed due to service being paused.", _axConnectorServiceHost.Description.Endpoints[0].ListenUri);
         }
 
         protected override void OnShutdown()
         {
             // Runs when Windows shuts down, because CanShutdown is true; OnStop is not called in
             // that case.
-            Log.InfoFormat("Host at endpoint: {0} will be closed.", _axConnectorServicHost.Description.Endpoints[0].ListenUri);
+            Log.InfoFormat("Host at endpoint: {0} will be closed.", _axConnectorServiceHost.Description.Endpoints[0].ListenUri);
 
-            _axConnectorServicHost.Close();
+            _axConnectorServiceHost.Close();
 
-            Log.InfoFormat("Host at endpoint: {0} was closed due to service being stopped.", _axConnectorServicHost.Description.Endpoints[0].ListenUri);
+            Log.InfoFormat("Host at endpoint: {0} was closed due to service being stopped.", _axConnectorServiceHost.Description.Endpoints[0].ListenUri);
         }
 
         protected override void OnStart(string[] args)
         {
             StartService();
 
-            Log.InfoFormat("Host opened, ServiceEndpoint: {0}", _axConnectorServicHost.Description.Endpoints[0].ListenUri);
+            Log.InfoFormat("Host opened, ServiceEndpoint: {0}", _axConnectorServiceHost.Description.Endpoints[0].ListenUri);
         }
 
         protected override void OnStop()
         {
             // Endpoints are read before and after Close because the description stays readable on
             // a closed host.
-            Log.InfoFormat("Host at endpoint: {0} will be closed.", _axConnectorServicHost.Description.Endpoints[0].ListenUri);
+            Log.InfoFormat("Host at endpoint: {0} will be closed.", _axConnectorServiceHost.Description.Endpoints[0].ListenUri);
 
-            _axConnectorServicHost.Close();
+            _axConnectorServiceHost.Close();
 
-            Log.InfoFormat("Host at endpoint: {0} was closed due to service being stopped.", _axConnectorServicHost.Description.Endpoints[0].ListenUri);
+            Log.InfoFormat("Host at endpoint: {0} was closed due to service being stopped.", _axConnectorServiceHost.Description.Endpoints[0].ListenUri);
         }
 
         private static void StartService()
         {
             // The service type must have a parameterless constructor, as WCF creates instances of
             // it per call or session.
-            _axConnectorServicHost = new WebServiceHost(typeof (DynamicsAXConnectorService));
+            _axConnectorServiceHost = new WebServiceHost(typeof (DynamicsAXConnectorService));
 
             // Endpoints come from the host's base addresses in configuration; with no base address
             // Open fails.
-            foreach (var endpoint in _axConnectorServicHost.AddDefaultEndpoints())
+            foreach (var endpoint in _axConnectorServiceHost.AddDefaultEndpoints())
             {
                 endpoint.Behaviors.Add(new WcfUnkownUriEndpointBehavior());
             }
 
             // Open binds the listening address; a failure here makes OnStart throw and the service
             // fails to start.
-            _axConnectorServicHost.Open();
+            _axConnectorServiceHost.Open();
         }
 
 
