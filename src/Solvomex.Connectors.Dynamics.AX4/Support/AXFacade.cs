@@ -41,8 +41,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
         {
             get
             {
-                ServiceContainer proxyContainer;
-                proxyContainer = ServiceEngine.Instance.GenerateProxy(endpoint, authInfo, refresh);
+                ServiceContainer proxyContainer = ServiceEngine.Instance.GenerateProxy(endpoint, authInfo, refresh);
                 if (proxyContainer == null)
                     throw new Exception("Proxy could not be generated. Endpoint: " + endpoint);
 
@@ -151,7 +150,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
                                                 };
             // The result is not used. The call only proves that the metadata can be fetched with
             // these credentials.
-            var metadata = client.GetMetadata(new Uri(wsdlEndpoint), MetadataExchangeClientMode.HttpGet);
+            client.GetMetadata(new Uri(wsdlEndpoint), MetadataExchangeClientMode.HttpGet);
         }
 
         private void VerifyWindowsCredentials()

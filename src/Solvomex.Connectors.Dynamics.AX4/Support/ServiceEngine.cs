@@ -186,9 +186,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
             var sb = new System.Text.StringBuilder();
             System.IO.StringWriter writer = new System.IO.StringWriter(sb);
             ser.Serialize(writer, instance);
-            var result = sb.ToString();
-
-            return result;
+            return sb.ToString();
         } 
         #endregion Methods
     }

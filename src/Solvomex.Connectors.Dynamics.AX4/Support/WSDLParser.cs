@@ -79,7 +79,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
 
             // Import fills the namespace in place; the returned warnings are not checked, so a
             // partial import still yields a compile unit.
-            var warnings = serviceDescriptionImporter.Import(closureCodeNamespace, closureCodeUnit);
+            serviceDescriptionImporter.Import(closureCodeNamespace, closureCodeUnit);
 
             return closureCodeUnit;
         }                
