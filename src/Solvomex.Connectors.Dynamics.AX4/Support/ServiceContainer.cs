@@ -266,7 +266,7 @@ namespace Solvomex.Connectors.Dynamics.AX4.Support
             // All inputs of AX service call are stored in the arrays of type object in the following format
             // "paraName"
             // Object o = value of that parameter.
-            var filteredTypes = Assembly.GetTypes()
+            var filteredTypes = assembly.GetTypes()
                 .Where(t => t.IsClass && t.BaseType == typeof(SoapHttpClientProtocol)).Where(
                     type => type.GetMethods().Any());
             foreach (Type type in filteredTypes)
